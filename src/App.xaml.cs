@@ -28,7 +28,7 @@ public partial class App : Application
             }
 
             // Setting MainWindow and OnMainWindowClose here means closing this window ends the
-            // app, so ActivationWindow must show its successor before closing itself.
+            // app, so ActivationWindow hands MainWindow over to its successor before closing itself.
             MainWindow = startWindow;
             ShutdownMode = ShutdownMode.OnMainWindowClose;
             startWindow.Show();

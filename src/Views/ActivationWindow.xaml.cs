@@ -23,6 +23,8 @@ public partial class ActivationWindow : Window
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
                         var main = new MainWindow();
+                        // Uygulamanın ana penceresi devredilir; yoksa Close uygulamayı kapatır
+                        Application.Current.MainWindow = main;
                         main.Show();
                         this.Close();
                     }));
