@@ -20,8 +20,13 @@ internal static class TestEnvironment
     private static readonly string AppDataDir = Path.Combine(Path.GetTempPath(), "glossa-tests-" + Guid.NewGuid().ToString("N"));
     private static string GlossaDir => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Glossa", "Glossa");
 
+    // GetFolderPath answers "" for a folder that does not exist, so it is made first
     [ModuleInitializer]
-    internal static void UseTemporaryDataFolder() => Environment.SetEnvironmentVariable("XDG_DATA_HOME", AppDataDir);
+    internal static void UseTemporaryDataFolder()
+    {
+        Directory.CreateDirectory(AppDataDir);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", AppDataDir);
+    }
 
     private static readonly Lazy<bool> StandIn = new(() =>
     {
@@ -52,7 +57,10 @@ internal static class TestEnvironment
 
     public static string LicenseFile => Path.Combine(GlossaDir, "license.dat");
 
-    public static void RemoveLicense() => File.Delete(LicenseFile);
+    public static void RemoveLicense()
+    {
+        if (File.Exists(LicenseFile)) File.Delete(LicenseFile);
+    }
 
     public static void EmptyDatabase()
     {
