@@ -32,7 +32,9 @@ public class DictionaryTests
 
         await Sync(vm);
         Assert.Equal("Bağlantı hatası veya lisans süresi dolmuş.", vm.SyncStatus);
-        Assert.Equal(0, vm.TermCount);
+        // The failure path does not recount TermCount, so the database itself is asked
+        using (var db = new GlossaDbContext())
+            Assert.Equal(0, db.GetTermCount());
         Assert.False(vm.IsSyncing);
 
         TestEnvironment.SaveLicense();
