@@ -33,6 +33,9 @@ namespace GlossaDesktop.Data
 
             _connection = new SqliteConnection($"Data Source={DbPath}");
             _connection.Open();
+            // INSERT OR REPLACE deletes the old row, and only with recursive triggers does that
+            // fire the delete trigger that takes it out of the full-text index.
+            _connection.Execute("PRAGMA recursive_triggers = ON");
 
             // Every statement uses IF NOT EXISTS, so running this on each start keeps existing
             // data.
@@ -132,9 +135,10 @@ namespace GlossaDesktop.Data
             if (string.IsNullOrWhiteSpace(query) || query.Length < 2)
                 return Enumerable.Empty<Term>();
 
-            // The trailing asterisk makes this an FTS5 prefix query. For example, "hau" becomes
-            // hau*, which matches "haus" and "hauptstadt".
-            var ftsQuery = query.Trim().Replace("'", "''") + "*"; // prefix matching
+            // The text is quoted as one FTS5 string, so punctuation is not read as query syntax,
+            // and only the text column is searched. The trailing asterisk makes this a prefix
+            // query. For example, "hau" becomes text:"hau"*, which matches "haus" and "hauptstadt".
+            var ftsQuery = "text:\"" + query.Trim().Replace("\"", "\"\"") + "\"*"; // prefix matching
             // The trimmed, unstarred text is used for ranking. An exact match sorts first, then
             // other words starting with the query, then the remaining FTS hits. Within each group,
             // shorter words come first, then FTS rank.

@@ -1,6 +1,9 @@
 using CommunityToolkit.Mvvm.Input;
+using Dapper;
 using GlossaDesktop.Data;
+using GlossaDesktop.Models;
 using GlossaDesktop.ViewModels;
+using Microsoft.Data.Sqlite;
 
 namespace GlossaDesktop.Tests;
 
@@ -53,6 +56,15 @@ public class DictionaryTests
 
         await Sync(vm);
         Assert.Equal($"Zaten guncel -- Toplam: {StandInTermCount}", vm.SyncStatus);
+
+        // A term delivered again under its id leaves the full-text index in step with the table
+        using (var db = new GlossaDbContext())
+            db.UpsertSyncData([new SyncTerm { Id = "en-happy", Text = "glad", Lang = "EN", UpdatedAt = "2026-11-07T09:00:00Z" }]);
+        using (var connection = new SqliteConnection($"Data Source={TestEnvironment.DatabaseFile}"))
+        {
+            connection.Open();
+            connection.Execute("INSERT INTO terms_fts(terms_fts, rank) VALUES('integrity-check', 1)");
+        }
     }
 
     [Fact]
@@ -73,6 +85,14 @@ public class DictionaryTests
         vm.SelectedLang = "DE";
         vm.SearchQuery = "h";
         Assert.Equal(new[] { "Hauptstadt", "Haus", "Hausaufgabe", "laufen" }, Texts(vm));
+
+        // Only the text is searched, not part of speech, article, level or language
+        vm.SearchQuery = "no";
+        Assert.Empty(vm.SearchResults);
+
+        // Punctuation is searched as text, not read as query syntax
+        vm.SearchQuery = "haus-";
+        Assert.Equal(new[] { "Haus", "Hausaufgabe" }, Texts(vm));
     }
 
     [Fact]

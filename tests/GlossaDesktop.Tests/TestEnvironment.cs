@@ -62,10 +62,12 @@ internal static class TestEnvironment
         if (File.Exists(LicenseFile)) File.Delete(LicenseFile);
     }
 
+    public static string DatabaseFile => Path.Combine(GlossaDir, "glossa_dictionary.db");
+
     public static void EmptyDatabase()
     {
         using (new GlossaDbContext()) { } // creates the schema
-        using var connection = new SqliteConnection($"Data Source={Path.Combine(GlossaDir, "glossa_dictionary.db")}");
+        using var connection = new SqliteConnection($"Data Source={DatabaseFile}");
         connection.Open();
         connection.Execute("DELETE FROM examples; DELETE FROM definitions; DELETE FROM terms;");
     }
